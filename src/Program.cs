@@ -13,17 +13,22 @@ namespace DeleteEmptyFolders
         /// <summary>
         /// REMEMBER TO CHECK THIS SETTING
         /// </summary>
-        private const string startingDirectory ="D:\\Music" ;
+        private static string startingDirectory ="D:\\Music" ;
         /// <summary>
         /// REMEMBER TO CHECK THIS SETTING
         /// </summary>
-        private const string logFile = "D:\\Music\\log.txt";
+        private static string logFile = "D:\\Music\\log.txt";
 
         private static List<string> directoriesToDelete;
         private static bool runScan;
         
         static void Main(string[] args)
         {
+            if (args.Length > 0)
+            {
+                startingDirectory = args[0];
+                logFile = Path.Combine(startingDirectory, "log.txt");
+            }
             runScan = true;
 
             logMessage("-----------------------------------");
