@@ -77,7 +77,7 @@ namespace DeleteEmptyFolders
 
                         if ((attributes & FileAttributes.ReadOnly) != 0)
                         {
-                            File.SetAttributes(f, ~FileAttributes.ReadOnly);
+                            File.SetAttributes(f, attributes & ~FileAttributes.ReadOnly);
                         }
                     }
                     // Recursive, so hidden files, which the scan ignored, are removed along with

@@ -35,11 +35,14 @@ namespace DeleteEmptyFolders.Tests
         {
             string root = Directory.CreateTempSubdirectory().FullName;
             string a = Path.Combine(root, "a"), b = Path.Combine(a, "b"), c = Path.Combine(b, "c");
-            string hidden = Path.Combine(root, "hidden");
+            string hidden = Path.Combine(root, "hidden"), readOnly = Path.Combine(root, "readOnly");
             string song = Path.Combine(root, "keep", "song.mp3");
             Directory.CreateDirectory(c);
             Directory.CreateDirectory(hidden);
             File.WriteAllText(Path.Combine(hidden, ".thumbs"), "x");
+            Directory.CreateDirectory(readOnly);
+            File.WriteAllText(Path.Combine(readOnly, ".cover"), "x");
+            File.SetAttributes(Path.Combine(readOnly, ".cover"), FileAttributes.ReadOnly);
             Directory.CreateDirectory(Path.GetDirectoryName(song));
             File.WriteAllText(song, "x");
 
@@ -47,15 +50,16 @@ namespace DeleteEmptyFolders.Tests
 
             Assert.False(Directory.Exists(a));
             Assert.False(Directory.Exists(hidden));
+            Assert.False(Directory.Exists(readOnly));
             Assert.True(File.Exists(song));
-            Assert.Equal(10, log.Length);
+            Assert.Equal(11, log.Length);
             Assert.Equal(new[] { rule, rule, rule, rule }, new[] { log[0], log[2], log[^3], log[^1] });
             Assert.StartsWith("Started: ", log[1]);
             Assert.StartsWith("Finished: ", log[^2]);
             // The first pass deletes the folders without subfolders, in scan order; each later
             // pass deletes the parent that the one before it emptied.
-            Assert.Equal(new[] { deleted(c), deleted(hidden) }.Order(), log[3..5].Order());
-            Assert.Equal(new[] { deleted(b), deleted(a) }, log[5..7]);
+            Assert.Equal(new[] { deleted(c), deleted(hidden), deleted(readOnly) }.Order(), log[3..6].Order());
+            Assert.Equal(new[] { deleted(b), deleted(a) }, log[6..8]);
             Directory.Delete(root, true);
         }
 
