@@ -43,11 +43,15 @@ namespace DeleteEmptyFolders
                 // The log file sits inside this folder, so once anything is logged the root holds
                 // a visible file and is never queued.
                 scanForEmptyDirectories(new DirectoryInfo(startingDirectory));
-                if (runScan){
+                if (runScan && deleteFiles){
                     deleteDirectories();
                 }
                 else
                 {
+                    foreach (string dir in directoriesToDelete)
+                    {
+                        logMessage(String.Format("Empty: {0} ", dir));
+                    }
                     runScan = false;
                 }
             }
