@@ -70,10 +70,10 @@ namespace DeleteEmptyFolders
             {
                 try
                 {
-                    DirectoryInfo file = new DirectoryInfo(dir);
+                    DirectoryInfo directory = new DirectoryInfo(dir);
                     // Clears the folder's own flags, such as read-only, so the delete is not
                     // refused.
-                    file.Attributes = FileAttributes.Normal;
+                    directory.Attributes = FileAttributes.Normal;
                     string[] files = Directory.GetFiles(dir);
                     foreach(var f in files)
                     {
